@@ -211,12 +211,11 @@ namespace csdialsample
                     return;
                 }
                 ModemEntryDialog medlg = new ModemEntryDialog(csd);
-                // ShowDialog refuses a form that is already visible. The dialog is made visible
-                // only to place it 50 px right of and below this form, then hidden again.
-                medlg.Visible = true;
+                // The dialog is placed 50 px right of and below this form without being shown
+                // first: under Mono a form once shown stays open, and ShowDialog disables it too.
+                medlg.StartPosition = FormStartPosition.Manual;
                 medlg.SetDesktopLocation(this.Location.X + 50, this.Location.Y + 50);
                 medlg.updateModemList();
-                medlg.Visible = false;
                 medlg.ShowDialog();
                 medlg.Dispose();
                 updateList();

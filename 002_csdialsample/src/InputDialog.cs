@@ -56,21 +56,20 @@ namespace csdialsample
         }
         void btnEventHandler(object sender, System.EventArgs e)
         {
-            this.Hide();
+            this.Close();
         }
         void btnCancelHandler(object sender, System.EventArgs e)
         {
             okFlag = false;
-            this.Hide();
+            this.Close();
         }
         public static string showInputDialog(string title, string defaultText, string btnOkText, string btnCancelText, System.Windows.Forms.Form parent)
         {
             InputDialog inpud = new InputDialog(title, defaultText, btnOkText, btnCancelText);
-            // The form is shown briefly so it can be positioned, then hidden, because ShowDialog
-            // refuses a visible form.
-            inpud.Visible = true;
+            // The form is positioned without being shown first: under Mono a form once shown
+            // stays open, and ShowDialog disables it too.
+            inpud.StartPosition = FormStartPosition.Manual;
             inpud.SetDesktopLocation(parent.Location.X + 50, parent.Location.Y + 50);
-            inpud.Visible = false;
             inpud.ShowDialog();
             String input = null;
 

@@ -46,13 +46,14 @@ namespace csdialsample
             {
                 MessageBox.Show("ModemEntryDialog: okButton_Click: " + ex.ToString(), "Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            // The dialog hides even when creation failed, so ShowDialog returns either way.
-            this.Hide();
+            // The dialog closes even when creation failed, so ShowDialog returns either way; Close,
+            // unlike Hide, also enables the main window again under Mono.
+            this.Close();
         }
 
         private void cancelButton_Click(object sender, System.EventArgs e)
         {
-            this.Hide();
+            this.Close();
         }
 
         public void updateModemList()
@@ -189,7 +190,7 @@ namespace csdialsample
             // 
             this.okButton.Location = new System.Drawing.Point(26, 284);
             this.okButton.Name = "okButton";
-            this.okButton.Size = new System.Drawing.Size(98, 21);
+            this.okButton.Size = new System.Drawing.Size(98, 22);
             this.okButton.TabIndex = 10;
             this.okButton.Text = "OK";
             this.okButton.Click += new System.EventHandler(this.okButton_Click);
@@ -198,7 +199,7 @@ namespace csdialsample
             // 
             this.cancelButton.Location = new System.Drawing.Point(132, 284);
             this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new System.Drawing.Size(98, 21);
+            this.cancelButton.Size = new System.Drawing.Size(98, 22);
             this.cancelButton.TabIndex = 11;
             this.cancelButton.Text = "Cancel";
             this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
