@@ -8,6 +8,9 @@
  * current folder, read and written at each call; one [name] section an entry.
  * Devices: CNDIALUP_DEVICES, items type:name joined by ';'.
  * Lists are the items joined by DELIM, as csdial.cs splits them.
+ * Dialing is a modem that answers: connections live in this process's memory and
+ * go through the states of a dial one poll at a time; an entry whose device is
+ * not among CNDIALUP_DEVICES fails at ConnectDevice.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -17,9 +20,15 @@
 
 #define DELIM "!+@%*&#(*&$%_+"
 #define FIELD 256
+#define MAX_DEVICES 64
 #define PROP_SIZE 100	/* CSDial gives each text buffer of getEntryProperties 100 characters */
 #define ERROR_CANNOT_FIND_PHONEBOOK_ENTRY 623
 #define ERROR_DEVICE_NOT_READY 633
+#define ERROR_NOT_ENOUGH_MEMORY 8
+#define RASCS_ConnectDevice 2
+#define RASCS_Connected 0x2000
+#define NULL_STATE 0xFFFF	/* csdial.cs: nothing new is queued */
+#define MAX_CONNS 64
 
 enum { AREA_CODE, DEVICE_NAME, DEVICE_TYPE, LOCAL_PHONE, IP_ADDRESS, DNS_ADDRESS, COUNTRY_ID,
 	USE_COUNTRY_AND_AREA_CODES, SW_COMPRESSION, SPECIFIC_IP_ADDR, SPECIFIC_NAME_SERVERS,
@@ -124,26 +133,26 @@ static void clear(char *buf, int bufSize){
 		buf[0] = 0;
 }
 
-/* Fills buf with the devices of filterType and returns the first one's name, or NULL. */
-static const char *listDevices(char *buf, int bufSize, const char *filterType){
-	static char first[FIELD];
+struct device {
+	char type[FIELD];
+	char name[FIELD];
+};
+
+/* Reads CNDIALUP_DEVICES into d; returns how many there are. */
+static int loadDevices(struct device *d, int max){
 	char devices[4096], *item, *save = NULL;
-	const char *env = getenv("CNDIALUP_DEVICES");
-	int found = 0;
-	copy(devices, env, sizeof(devices));
-	for(item = strtok_r(devices, ";", &save); item; item = strtok_r(NULL, ";", &save)){
+	int n = 0;
+	copy(devices, getenv("CNDIALUP_DEVICES"), sizeof(devices));
+	for(item = strtok_r(devices, ";", &save); item && n < max; item = strtok_r(NULL, ";", &save)){
 		char *colon = strchr(item, ':');
-		if(!colon || !filterType)
+		if(!colon)
 			continue;
 		*colon = 0;
-		if(strcasecmp(item, filterType) != 0)
-			continue;
-		if(!found++)
-			copy(first, colon + 1, FIELD);
-		if(buf)
-			join(buf, bufSize, colon + 1);
+		copy(d[n].type, item, FIELD);
+		copy(d[n].name, colon + 1, FIELD);
+		n++;
 	}
-	return found ? first : NULL;
+	return n;
 }
 
 int getEntriesNative(char *buf, int bufSize){
@@ -160,9 +169,14 @@ int getEntriesNative(char *buf, int bufSize){
 }
 
 void getDeviceNamesNative(char *buf, int bufSize, const char *filterType){
+	struct device d[MAX_DEVICES];
+	int i, n;
 	pthread_mutex_lock(&lock);
 	clear(buf, bufSize);
-	listDevices(buf, bufSize, filterType);
+	n = loadDevices(d, MAX_DEVICES);
+	for(i = 0; i < n; i++)
+		if(filterType && strcasecmp(d[i].type, filterType) == 0)
+			join(buf, bufSize, d[i].name);
 	pthread_mutex_unlock(&lock);
 }
 
@@ -301,12 +315,16 @@ int deleteEntryNative(const char *entry){
 int createEntryDialogNative(void){
 	struct book b;
 	struct entry *e;
+	struct device d[MAX_DEVICES];
 	char name[FIELD];
-	const char *modem;
-	int i, ret = 0;
+	const char *modem = NULL;
+	int i, n, ret = 0;
 	pthread_mutex_lock(&lock);
 	loadBook(&b);
-	modem = listDevices(NULL, 0, "modem");
+	n = loadDevices(d, MAX_DEVICES);
+	for(i = 0; i < n && !modem; i++)
+		if(strcasecmp(d[i].type, "modem") == 0)
+			modem = d[i].name;
 	if(modem){
 		copy(name, "New Connection", FIELD);
 		for(i = 2; findEntry(&b, name); i++)
@@ -339,4 +357,150 @@ int showEditEntryDialogNative(const char *entry){
 	free(b.e);
 	pthread_mutex_unlock(&lock);
 	return ret;
+}
+
+/* Connections, each on a phonebook entry; a free slot has handle 0. */
+struct conn {
+	unsigned int handle;
+	char entry[FIELD];
+	int active;	/* connected; until then dialing */
+	int queued;	/* its states are given to popConnStateNative */
+	int next;	/* index in dialStates of the next state */
+	int deviceMissing;
+};
+
+static const unsigned int dialStates[] = { 0, 1, RASCS_ConnectDevice, 3, 4, 5, 14, RASCS_Connected };
+#define NSTATES ((int)(sizeof(dialStates) / sizeof(dialStates[0])))
+
+static struct conn conns[MAX_CONNS];
+static unsigned int lastHandle;
+
+static struct conn *findConn(unsigned int handle){
+	int i;
+	for(i = 0; handle && i < MAX_CONNS; i++)
+		if(conns[i].handle == handle)
+			return &conns[i];
+	return NULL;
+}
+
+static int hasDevice(const char *name){
+	struct device d[MAX_DEVICES];
+	int i, n = loadDevices(d, MAX_DEVICES);
+	for(i = 0; i < n; i++)
+		if(strcmp(d[i].name, name) == 0)
+			return 1;
+	return 0;
+}
+
+int rasDialNative(const char *entry, unsigned int *hRasConn, unsigned int *rasDialParams){
+	struct book b;
+	struct entry *e;
+	struct conn *c;
+	int ret = ERROR_CANNOT_FIND_PHONEBOOK_ENTRY;
+	(void)rasDialParams;
+	pthread_mutex_lock(&lock);
+	loadBook(&b);
+	if((e = findEntry(&b, entry))){
+		ret = ERROR_NOT_ENOUGH_MEMORY;
+		for(c = conns; c < conns + MAX_CONNS; c++)
+			if(!c->handle){
+				memset(c, 0, sizeof(*c));
+				if(!++lastHandle)
+					++lastHandle;
+				c->handle = *hRasConn = lastHandle;
+				copy(c->entry, entry, FIELD);
+				c->deviceMissing = !hasDevice(e->val[DEVICE_NAME]);
+				ret = 0;
+				break;
+			}
+	}
+	free(b.e);
+	pthread_mutex_unlock(&lock);
+	return ret;
+}
+
+void pushConnNative(unsigned int hRasConn, unsigned int *rasDialParams){
+	struct conn *c;
+	(void)rasDialParams;
+	pthread_mutex_lock(&lock);
+	if((c = findConn(hRasConn))){
+		c->queued = 1;
+		c->next = 0;
+	}
+	pthread_mutex_unlock(&lock);
+}
+
+void popConnStateNative(unsigned int hRasConn, unsigned int *rascs, unsigned int *dwError){
+	struct conn *c;
+	pthread_mutex_lock(&lock);
+	*rascs = NULL_STATE;
+	*dwError = 0;
+	if((c = findConn(hRasConn)) && c->queued && c->next < NSTATES){
+		*rascs = dialStates[c->next++];
+		if(*rascs == RASCS_ConnectDevice && c->deviceMissing){
+			*dwError = ERROR_DEVICE_NOT_READY;
+			c->queued = 0;
+		}
+		if(*rascs == RASCS_Connected)
+			c->active = 1;
+	}
+	pthread_mutex_unlock(&lock);
+}
+
+void eraseConnectionNative(unsigned int hRasConn){
+	struct conn *c;
+	pthread_mutex_lock(&lock);
+	if((c = findConn(hRasConn)))
+		c->queued = 0;
+	pthread_mutex_unlock(&lock);
+}
+
+/* Raw RASCS value to the Ras_* numbering of csdial.cs. */
+int getDialingStateNative(int state){
+	if(state >= 0x1000 && state <= 0x1003)
+		return 24 + (state - 0x1000);
+	if(state >= 0x2000 && state <= 0x2001)
+		return 28 + (state - 0x2000);
+	return state;
+}
+
+static int listConns(char *buf, int bufSize, int active){
+	int i, n = 0;
+	pthread_mutex_lock(&lock);
+	clear(buf, bufSize);
+	for(i = 0; i < MAX_CONNS; i++)
+		if(conns[i].handle && conns[i].active == active)
+			n += join(buf, bufSize, conns[i].entry);
+	pthread_mutex_unlock(&lock);
+	return n;
+}
+
+int getActiveConnsNative(char *buf, int bufSize){
+	return listConns(buf, bufSize, 1);
+}
+
+void getDialingConnsNative(char *buf, int bufSize){
+	listConns(buf, bufSize, 0);
+}
+
+int hangUpNative(const char *entry, int timeOut){
+	int i, ret = 0;
+	(void)timeOut;
+	pthread_mutex_lock(&lock);
+	for(i = 0; entry && i < MAX_CONNS; i++)
+		if(conns[i].handle && strcmp(conns[i].entry, entry) == 0){
+			conns[i].handle = 0;
+			ret = 1;
+		}
+	pthread_mutex_unlock(&lock);
+	return ret;
+}
+
+void getErrorMessageNative(int error, char *str, int strSize){
+	if(error == ERROR_CANNOT_FIND_PHONEBOOK_ENTRY)
+		snprintf(str, strSize, "No such phonebook entry");
+	else if(error == ERROR_DEVICE_NOT_READY)
+		snprintf(str, strSize, "The device is not available or not configured");
+	else
+		snprintf(str, strSize, "Dial-up error %d", error);
 }
