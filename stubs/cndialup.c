@@ -108,6 +108,18 @@ static void saveBook(struct book *b){
 	fclose(f);
 }
 
+/* Every phonebook call runs between these two, under the one mutex. */
+static void openBook(struct book *b){
+	pthread_mutex_lock(&lock);
+	loadBook(b);
+}
+
+static int closeBook(struct book *b, int ret){
+	free(b->e);
+	pthread_mutex_unlock(&lock);
+	return ret;
+}
+
 static struct entry *findEntry(struct book *b, const char *name){
 	int i;
 	for(i = 0; name && i < b->n; i++)
@@ -158,14 +170,11 @@ static int loadDevices(struct device *d, int max){
 int getEntriesNative(char *buf, int bufSize){
 	struct book b;
 	int i, n = 0;
-	pthread_mutex_lock(&lock);
+	openBook(&b);
 	clear(buf, bufSize);
-	loadBook(&b);
 	for(i = 0; i < b.n; i++)
 		n += join(buf, bufSize, b.e[i].name);
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return n;
+	return closeBook(&b, n);
 }
 
 void getDeviceNamesNative(char *buf, int bufSize, const char *filterType){
@@ -189,8 +198,7 @@ int createModemEntryNative(const char *entry, const char *modem, const char *use
 	struct book b;
 	struct entry *e;
 	int ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if(!findEntry(&b, entry)){
 		e = addEntry(&b, entry);
 		copy(e->val[DEVICE_NAME], modem, FIELD);
@@ -201,9 +209,7 @@ int createModemEntryNative(const char *entry, const char *modem, const char *use
 		saveBook(&b);
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 int createEntryNative(const char *entry, const char *areaCode, const char *deviceName, const char *deviceType,
@@ -215,8 +221,7 @@ int createEntryNative(const char *entry, const char *areaCode, const char *devic
 	struct book b;
 	struct entry *e;
 	int ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if(!findEntry(&b, entry)){
 		e = addEntry(&b, entry);
 		copy(e->val[AREA_CODE], areaCode, FIELD);
@@ -236,9 +241,7 @@ int createEntryNative(const char *entry, const char *areaCode, const char *devic
 		saveBook(&b);
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 static void toBytes(const char *dotted, unsigned char *a, unsigned char *b, unsigned char *c, unsigned char *d){
@@ -256,8 +259,7 @@ int getEntryPropertiesNative(const char *entry, char *areaCode, char *deviceName
 	struct book b;
 	struct entry *e;
 	int ret = ERROR_CANNOT_FIND_PHONEBOOK_ENTRY;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if((e = findEntry(&b, entry))){
 		copy(areaCode, e->val[AREA_CODE], PROP_SIZE);
 		copy(deviceName, e->val[DEVICE_NAME], PROP_SIZE);
@@ -273,42 +275,34 @@ int getEntryPropertiesNative(const char *entry, char *areaCode, char *deviceName
 		*remoteDefaultGateWay = atoi(e->val[REMOTE_DEFAULT_GATEWAY]);
 		ret = 0;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 int renameEntryNative(const char *oldEntry, const char *newEntry){
 	struct book b;
 	struct entry *e;
 	int ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if((e = findEntry(&b, oldEntry)) && !findEntry(&b, newEntry)){
 		copy(e->name, newEntry, FIELD);
 		saveBook(&b);
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 int deleteEntryNative(const char *entry){
 	struct book b;
 	struct entry *e;
 	int ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if((e = findEntry(&b, entry))){
 		memmove(e, e + 1, (b.n - (e - b.e) - 1) * sizeof(struct entry));
 		b.n--;
 		saveBook(&b);
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 /* The system's new-connection dialog, as a user who accepts its defaults. */
@@ -319,8 +313,7 @@ int createEntryDialogNative(void){
 	char name[FIELD];
 	const char *modem = NULL;
 	int i, n, ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	n = loadDevices(d, MAX_DEVICES);
 	for(i = 0; i < n && !modem; i++)
 		if(strcasecmp(d[i].type, "modem") == 0)
@@ -335,9 +328,7 @@ int createEntryDialogNative(void){
 		saveBook(&b);
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 /* The system's entry dialog: shows the entry's stored settings on standard error. */
@@ -345,8 +336,7 @@ int showEditEntryDialogNative(const char *entry){
 	struct book b;
 	struct entry *e;
 	int k, ret = 0;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if((e = findEntry(&b, entry))){
 		fprintf(stderr, "cndialup: edit entry [%s]", e->name);
 		for(k = 0; k < USER; k++)
@@ -354,9 +344,7 @@ int showEditEntryDialogNative(const char *entry){
 		fprintf(stderr, "\n");
 		ret = 1;
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 /* Connections, each on a phonebook entry; a free slot has handle 0. */
@@ -398,8 +386,7 @@ int rasDialNative(const char *entry, unsigned int *hRasConn, unsigned int *rasDi
 	struct conn *c;
 	int ret = ERROR_CANNOT_FIND_PHONEBOOK_ENTRY;
 	(void)rasDialParams;
-	pthread_mutex_lock(&lock);
-	loadBook(&b);
+	openBook(&b);
 	if((e = findEntry(&b, entry))){
 		ret = ERROR_NOT_ENOUGH_MEMORY;
 		for(c = conns; c < conns + MAX_CONNS; c++)
@@ -414,9 +401,7 @@ int rasDialNative(const char *entry, unsigned int *hRasConn, unsigned int *rasDi
 				break;
 			}
 	}
-	free(b.e);
-	pthread_mutex_unlock(&lock);
-	return ret;
+	return closeBook(&b, ret);
 }
 
 void pushConnNative(unsigned int hRasConn, unsigned int *rasDialParams){
