@@ -139,6 +139,10 @@ namespace tests
 			Assert.Equal("0.0.0.0", got.ipAddress);
 			Assert.True(got.swCompression);
 
+			p.setIpAddressDns("10.1.2.256");
+			Assert.Throws<OverflowException>(() => csd.setEntryProperties("Tunnel", p, "jdoe", "secret"));
+			Assert.True(csd.entryExists("Tunnel"));
+
 			Assert.Equal(-3, csd.setEntryProperties("Missing", p, "jdoe", "secret"));
 			Assert.Equal(-1, csd.setEntryProperties("a*b", p, "jdoe", "secret"));
 			Assert.Null(csd.getEntryProperties("Missing"));

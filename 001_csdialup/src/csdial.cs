@@ -641,8 +641,9 @@ namespace csdialup
 		}
 		/// <summary>
 		/// Replaces the entry by deleting and recreating it. Returns -1 for a disallowed name, -3
-		/// if the entry does not exist, -4 if deletion fails; otherwise createEntry's code. If
-		/// creation fails after the delete, the old entry is gone.
+		/// if the entry does not exist, -4 if deletion fails; otherwise createEntry's code. A
+		/// malformed address throws before the delete; if creation fails after it, the old entry
+		/// is gone.
 		/// </summary>
 		public int setEntryProperties(String entry, CSEntryProperties properties, String user, String password){
 			//Framework Mod Start, Add name validation
@@ -653,6 +654,12 @@ namespace csdialup
 				return -3;
 
 			try{
+				// Parses both addresses as createEntry does, so that a malformed one throws while
+				// the old entry still stands.
+				foreach(String ip in new String[]{properties.getIpAddress(), properties.getIpAddressDns()})
+					if(ip!=null && ip.Length!=0)
+						for(int i=0; i<4; i++)
+							Convert.ToByte(ip.Split('.')[i]);
 				if(deleteEntry(entry)){
 					int ret = createEntry(entry, properties, user, password);
 					if(ret == TRIAL_ERR)
