@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using csdialup;
+using csdialsample;
 using Xunit;
 
 namespace tests
@@ -18,8 +22,18 @@ namespace tests
 		}
 
 		[Fact]
-		public void StartWithoutPhonebookListsNothing(){
-			startForm();
+		public void StartWithoutPhonebookOrLibraryListsNothing(){
+			CSDialSample form = startForm();
+			Assert.Empty(listed());
+
+			// The fetch throws, as with no library; the timer closes the message box it shows.
+			typeof(CSDialSample).GetField("csd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, null);
+			using(Timer closer = new Timer()){
+				closer.Interval = 100;
+				closer.Tick += (s, e) => { foreach(Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray()) f.Close(); };
+				closer.Start();
+				form.updateList();
+			}
 			Assert.Empty(listed());
 		}
 

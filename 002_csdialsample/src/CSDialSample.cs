@@ -388,7 +388,11 @@ namespace csdialsample
             {
                 MessageBox.Show("CSDialSample: updateList: " + ex.ToString(), "Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-           entryListBox.SetSelected(0, true);
+            // A failed fetch leaves the list empty, with nothing to select.
+            if (entryListBox.Items.Count > 0)
+            {
+                entryListBox.SetSelected(0, true);
+            }
 
         }
 
