@@ -40,6 +40,8 @@ namespace tests
 		[Fact]
 		public void CreateModemEntryOffersModemsAndRefusesBadNames(){
 			Assert.Equal(new[] { MODEM }, csd.getModemDeviceNames());
+			using(Form dialog = (Form)Activator.CreateInstance(typeof(CSDialSample).Assembly.GetType("csdialsample.ModemEntryDialog"), csd))
+				Assert.Equal('*', ((TextBox)dialog.Controls["passwordTB"]).PasswordChar);
 			startForm();
 			Assert.Equal(1, csd.createModemEntry("Office", MODEM, "jdoe", "secret", "5551234"));
 			Assert.Equal(-1, csd.createModemEntry("", MODEM, "jdoe", "secret", "5551234"));

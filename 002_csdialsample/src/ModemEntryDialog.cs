@@ -167,6 +167,7 @@ namespace csdialsample
             // 
             this.passwordTB.Location = new System.Drawing.Point(26, 200);
             this.passwordTB.Name = "passwordTB";
+            this.passwordTB.PasswordChar = '*';
             this.passwordTB.Size = new System.Drawing.Size(244, 20);
             this.passwordTB.TabIndex = 6;
             // 
