@@ -19,8 +19,8 @@ namespace csdialup
 		public const String Pad_TYPE = "pad";
 
 		/// <summary>
-		/// Upper-case device type names, also passed to native code as written; case is kept
-		/// exactly.
+		/// Upper-case device type names, and PPPoE's mixed case, also passed to native code as
+		/// written; case is kept exactly.
 		/// </summary>
 		public const String Generic_TYPE = "GENERIC";
 		public const String Serial_TYPE = "SERIAL";
@@ -30,7 +30,7 @@ namespace csdialup
 		public const String SW56_TYPE = "SW56";
 		public const String Irda_TYPE = "IRDA";
 		public const String Parallel_TYPE = "PARALLEL";
-		public const String PPPoE_TYPE = "pppoe";
+		public const String PPPoE_TYPE = "PPPoE";
 
 		public String areaCode;
 		public String deviceName;
