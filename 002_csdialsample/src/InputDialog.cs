@@ -19,7 +19,7 @@ namespace csdialsample
         public InputDialog(string title, string defaultText, string btnOkText, string btnCancelText)
         {
             okFlag = true;
-            this.Text = "Rename entry";
+            this.Text = title;
 
             txtUser = new TextBox();
             txtUser.Location = new System.Drawing.Point(30, 15);
