@@ -377,6 +377,7 @@ namespace csdialsample
             {
                 string[] list = csd.getEntries();
                 if (list == null || list.Length == 0) { return; }
+                entryListBox.BeginUpdate();
                 foreach (string entry in list)
                 {
 

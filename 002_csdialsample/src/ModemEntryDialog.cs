@@ -64,6 +64,7 @@ namespace csdialsample
                 string[] list = csd.getModemDeviceNames();
                 // With no devices the list stays empty and nothing is selected.
                 if (list == null || list.Length == 0) { return; }
+                modemListBox.BeginUpdate();
                 foreach (string modem in list)
                 {
                     modemListBox.Items.Add(modem);
