@@ -32,11 +32,11 @@ namespace csdialsample
 
             // Centering uses the first screen's working area. For example, a 1920-wide area and a
             // 457-wide form give X = (1920 - 457) / 2 = 731, with integer division.
-            int screenWorkingAreaWidthXTotalWidthInPixels = System.Windows.Forms.Screen.AllScreens[0].WorkingArea.Width;
-            int screenWorkingAreaHeightYTotalHeightInPixelsX = System.Windows.Forms.Screen.AllScreens[0].WorkingArea.Height;
+            int workingAreaWidth = System.Windows.Forms.Screen.AllScreens[0].WorkingArea.Width;
+            int workingAreaHeight = System.Windows.Forms.Screen.AllScreens[0].WorkingArea.Height;
 
-            this.Location = new Point((screenWorkingAreaWidthXTotalWidthInPixels - this.Width) / 2,
-                (screenWorkingAreaHeightYTotalHeightInPixelsX - this.Height) / 2);
+            this.Location = new Point((workingAreaWidth - this.Width) / 2,
+                (workingAreaHeight - this.Height) / 2);
             try
             {
                 // The delegate is kept in a field as well as passed to CSDial, so it stays
@@ -247,8 +247,8 @@ namespace csdialsample
                 // its own dialog, one after another.
                 for (int i = 0; i < entryListBox.SelectedIndices.Count; i++)
                 {
-                    string slectedEntry = entryListBox.SelectedItems[i].ToString();
-                    csd.showEditEntryDialog(slectedEntry);
+                    string selectedEntry = entryListBox.SelectedItems[i].ToString();
+                    csd.showEditEntryDialog(selectedEntry);
                 }
             }
             catch (Exception ex)
@@ -264,15 +264,15 @@ namespace csdialsample
             {
                 for (int i = 0; i < entryListBox.SelectedIndices.Count; i++)
                 {
-                    string slectedEntry = entryListBox.SelectedItems[i].ToString();
+                    string selectedEntry = entryListBox.SelectedItems[i].ToString();
 
                     // A null result means Cancel, so that entry keeps its name and the loop
                     // continues.
-                    string input = InputDialog.showInputDialog(" New Entry Name", slectedEntry, "Ok", "Cancel", this);
+                    string input = InputDialog.showInputDialog(" New Entry Name", selectedEntry, "Ok", "Cancel", this);
 
                     if (input != null)
                     {
-                        csd.renameEntry(slectedEntry, input);
+                        csd.renameEntry(selectedEntry, input);
                     }
 
                 }
@@ -290,13 +290,13 @@ namespace csdialsample
             {
                 for (int i = 0; i < entryListBox.SelectedIndices.Count; i++)
                 {
-                    string slectedEntry = entryListBox.SelectedItems[i].ToString();
+                    string selectedEntry = entryListBox.SelectedItems[i].ToString();
                     // Each selected entry is confirmed separately. Answering No skips only that
                     // entry.
-                    DialogResult answer = MessageBox.Show(this, "Delete " + slectedEntry + " ?", "Message", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    DialogResult answer = MessageBox.Show(this, "Delete " + selectedEntry + " ?", "Message", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (answer == DialogResult.Yes)
                     {
-                        csd.deleteEntry(slectedEntry);
+                        csd.deleteEntry(selectedEntry);
                     }
                 }
             }
@@ -329,10 +329,10 @@ namespace csdialsample
                 int tempSelectedIndex = entryListBox.SelectedIndex;
                 for (int i = 0; i < entryListBox.SelectedIndices.Count; i++)
                 {
-                    string slectedEntry = entryListBox.SelectedItems[i].ToString();
+                    string selectedEntry = entryListBox.SelectedItems[i].ToString();
                     // A call is made for each selected entry, so several entries can be dialed
                     // from one click.
-                    csd.dialAsyncProcess(slectedEntry);
+                    csd.dialAsyncProcess(selectedEntry);
                 }
 
                 if (tempSelectedIndex >= 0)
@@ -353,8 +353,8 @@ namespace csdialsample
                 int tempSelectedIndex = entryListBox.SelectedIndex;
                 for (int i = 0; i < entryListBox.SelectedIndices.Count; i++)
                 {
-                    string slectedEntry = entryListBox.SelectedItems[i].ToString();
-                    csd.hangUp(slectedEntry);
+                    string selectedEntry = entryListBox.SelectedItems[i].ToString();
+                    csd.hangUp(selectedEntry);
                 }
 
                 if (tempSelectedIndex >= 0)
