@@ -405,8 +405,8 @@ namespace csdialsample
         public void SampleNotify(String entry, int state, uint error)
         {
             String str = null;
-            // State 98 is logged with a fixed text instead of a library state string.
-            if (state == 98)
+            // DIAL_TIME_OUT is logged with a fixed text instead of a library state string.
+            if (state == csdialup.CSDial.DIAL_TIME_OUT)
             {
                 str = entry + ": state[" + state + "] --> DIAL TIMEOUT";
             }
