@@ -283,8 +283,8 @@ namespace csdialup
 		/// <summary>
 		/// Splits on a whole multi-character delimiter, unlike String.Split(char). Returns null for
 		/// null or empty input, and null rather than an empty array when nothing remains. Empty
-		/// items between adjacent delimiters are kept, but a trailing delimiter adds none:
-		/// "a!+@%*&amp;#(*&amp;$%_+" style input "a&lt;D&gt;b&lt;D&gt;" gives {"a","b"}.
+		/// items between adjacent delimiters are kept, but a trailing delimiter adds none: with D
+		/// the delimiter, "aDbD" gives {"a","b"}.
 		/// </summary>
 		private String[] mySplit(String str, String delim){
 			if(str == null || str.Length == 0)
@@ -308,11 +308,8 @@ namespace csdialup
 					str = str.Substring(len, str.Length-len);
 				}
 				else{
-					if(str!=null && str.Length>0){
-						String ts = null;
-						ts = str;
-						al.Add(ts);
-					}
+					if(str!=null && str.Length>0)
+						al.Add(str);
 					break;
 				}
 			}
@@ -609,7 +606,7 @@ namespace csdialup
 					en.ipaddrDns = "" + dna + "." + dnb + "." + dnc + "." + dnd;
 					en.countryID = (int)countryid;
 					en.useCountryAndAreaCodes = Convert.ToBoolean(usecac);
-					en.swCompression = Convert.ToBoolean(swco);;
+					en.swCompression = Convert.ToBoolean(swco);
 					en.specificIPAddr = Convert.ToBoolean(sp_ip);
 					en.specificNameServers = Convert.ToBoolean(sp_ns);
 					en.remoteDefaultGateway = Convert.ToBoolean(ip_gw);
@@ -687,7 +684,7 @@ namespace csdialup
 		//    This calls pushConnNative which pushes the current RasConn to the queue
 		// 2. Use popConnStateNative to check the RasConn's state repeatedly until it gets connected
 		//    This calls fail if the queue is empty
-		// RasDialParamns is passed without any processing because it's overhead to convert RasDialParam struct
+		// RasDialParams is passed without any processing because it's overhead to convert RasDialParam struct
 		// to .NET class and back to C struct pointer. Manipulating the IntPtr would be not feasible in coding perspective.
 		public bool dialAsync(String entry){
 			try{
@@ -701,9 +698,9 @@ namespace csdialup
 					return true;
 
 				uint RasConn = 0;
-				uint RasDialParamns = 0;
-				// RasDialParamns is only carried between native calls and never read here.
-				int ret = rasDialNative(entry, ref RasConn, ref RasDialParamns);
+				uint RasDialParams = 0;
+				// RasDialParams is only carried between native calls and never read here.
+				int ret = rasDialNative(entry, ref RasConn, ref RasDialParams);
 
 				if(ret == TRIAL_ERR){
 					MessageBox.Show(TRIAL_MES);
@@ -721,7 +718,7 @@ namespace csdialup
 
 				// Registers the connection in the native queue; popConnStateNative only reports
 				// states for connections pushed here.
-				pushConnNative(RasConn, ref RasDialParamns);
+				pushConnNative(RasConn, ref RasDialParams);
 
 				long elapsed_time = 0;
 				while(true){
