@@ -52,9 +52,9 @@ namespace csdialsample
 
 
             btnCancel.Click += new System.EventHandler(this.btnCancelHandler);
-            btnOK.Click += new System.EventHandler(this.btnEventHandler);
+            btnOK.Click += new System.EventHandler(this.btnOKHandler);
         }
-        void btnEventHandler(object sender, System.EventArgs e)
+        void btnOKHandler(object sender, System.EventArgs e)
         {
             this.Close();
         }
@@ -65,20 +65,20 @@ namespace csdialsample
         }
         public static string showInputDialog(string title, string defaultText, string btnOkText, string btnCancelText, System.Windows.Forms.Form parent)
         {
-            InputDialog inpud = new InputDialog(title, defaultText, btnOkText, btnCancelText);
+            InputDialog dialog = new InputDialog(title, defaultText, btnOkText, btnCancelText);
             // The form is positioned without being shown first: under Mono a form once shown
             // stays open, and ShowDialog disables it too.
-            inpud.StartPosition = FormStartPosition.Manual;
-            inpud.SetDesktopLocation(parent.Location.X + 50, parent.Location.Y + 50);
-            inpud.ShowDialog();
+            dialog.StartPosition = FormStartPosition.Manual;
+            dialog.SetDesktopLocation(parent.Location.X + 50, parent.Location.Y + 50);
+            dialog.ShowDialog();
             String input = null;
 
-            if (inpud.okFlag)
+            if (dialog.okFlag)
             {
                 // The text is read before Dispose releases the controls.
-                input = inpud.txtUser.Text;
+                input = dialog.txtUser.Text;
             }
-            inpud.Dispose();
+            dialog.Dispose();
             return input;
         }
     }
